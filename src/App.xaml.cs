@@ -1,4 +1,3 @@
-using Beltetro.Common.Helpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -6,18 +5,12 @@ using Xamarin.Forms;
 using Beltetro.Interfaces;
 using Beltetro.Pages;
 using Beltetro.ViewModels;
-using Beltetro.Common.Singleton;
-using Beltetro.Common.ConstantDictionaries;
 using Device = Xamarin.Forms.Device;
-using static Beltetro.Common.Services.SearchApi;
 using Syncfusion.Licensing;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using System.Net.Http;
 using HockeyApp;
-using static Beltetro.Common.ConstantDictionaries.DictionaryHelper;
-using Beltetro.Common.Singleton.SingletonServices;
-using Beltetro.Common.Services.PinApi;
 using Beltetro.Data;
 
 namespace Beltetro
@@ -141,7 +134,7 @@ namespace Beltetro
                 await Navigator.GoToFirstDashboard();
             };
 
-            await ViewModel.RefreshData(firstRun:true);
+            await ViewModel.RefreshData(withLogin:true);
         }
         protected override void OnSleep()
         {

@@ -1,7 +1,6 @@
 using Beltetro.Common;
 using Beltetro.Interfaces;
 using Beltetro.Models;
-using OBRIRIO.WEB.Shared.Extensions;
 using Syncfusion.DataSource.Extensions;
 using Syncfusion.ListView.XForms;
 using System.ComponentModel;

@@ -9,11 +9,7 @@ using System.Linq;
 using System.Windows.Input;
 using Beltetro.Common;
 using Beltetro.Common.Converters;
-using Beltetro.Dashboards;
-using Beltetro.ModalPages;
 using Beltetro.Models;
-using Beltetro.Services;
-using Beltetro.Services.Authentication;
 using Xamarin.Forms;
 
 namespace Beltetro.ViewModels

@@ -54,7 +54,7 @@ namespace Beltetro.ViewModels
         {
             // The command parameter must be ItemTappedEventArgs from the list view; anything else
             // gives a null reference here.
-            var r = parameter as ItemTappedEventArgs;
+            var r = parameter as Syncfusion.ListView.XForms.ItemTappedEventArgs;
             var rss = r.ItemData as RSSItem;
 
             var rssDetail = this.CloneNavVM<RssItemViewModel>();

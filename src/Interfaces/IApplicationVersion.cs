@@ -1,0 +1,7 @@
+namespace Beltetro.Interfaces
+{
+    public interface IApplicationVersion
+    {
+        string GetVersionAsString();
+    }
+}
