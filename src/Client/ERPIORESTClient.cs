@@ -227,11 +227,12 @@ namespace OBRIRIO.Client
         }
 
         /// <summary>
-        /// Fetches the tile data of the items and puts it on them.
+        /// Fetches the tile data of the items that have none yet and puts it on them (data that
+        /// came with the items was computed for the dashboard's parameters and is kept).
         /// </summary>
         public async Task GetDashboardItemsData(int workspaceId, ObservableCollection<sDashItem> items)
         {
-            var filled = await GetJson<List<sDashItem>>(HttpMethod.Post, $"/api/workspaces/{workspaceId}/items/data", items.Select(i => i.ID).ToList());
+            var filled = await GetJson<List<sDashItem>>(HttpMethod.Post, $"/api/workspaces/{workspaceId}/items/data", items.Where(i => i.ItemData == null).Select(i => i.ID).ToList());
             for (int i = 0; i < items.Count; i++)
             {
                 var item = items[i];
@@ -247,6 +248,14 @@ namespace OBRIRIO.Client
         public async Task<JSONObririoRssItems> GetRSSFeeds()
         {
             return await GetJson<JSONObririoRssItems>(HttpMethod.Get, "/api/rss");
+        }
+
+        /// <summary>
+        /// The address of a feed on the server, by its id (read without signing in).
+        /// </summary>
+        public string GetRSSFeedUrl(int feedId)
+        {
+            return $"{ServerUrl}/rss/{feedId}";
         }
 
         #endregion
@@ -274,11 +283,13 @@ namespace OBRIRIO.Client
         }
 
         /// <summary>
-        /// Runs an action with its parameters on the server; Result is the id of the run.
+        /// Runs an action with its parameters on the server; Result is the id of the run. A refusal
+        /// throws with the server's reason.
         /// </summary>
         public async Task<RestResult> SaveAnyData(aPars parameters)
         {
             var answer = await Send(HttpMethod.Post, $"/api/workspaces/{parameters.IDCust}/save", parameters, store: false);
+            ThrowIfFailed(answer);
             return ToRestResult(answer);
         }
 

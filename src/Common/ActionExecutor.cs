@@ -189,14 +189,18 @@ namespace Beltetro.Common
                     break;
 
                 case enDestType.rss:
-                    await App.Navigator.NavigateDetailToPage(new RSSMainPage());
+                    // The action's own feed (IDDst); from it, all the feeds the server lists.
+                    var feedPage = new RSSFeedPage { RSSFeedVM = context.CloneNavVM<RSSViewModel>() };
+                    feedPage.RSSFeedVM.Url = App.ViewModel.ObririoClient.GetRSSFeedUrl(action.IDDst);
+                    feedPage.ToolbarItems.Add(new ToolbarItem { Text = "All feeds", Order = ToolbarItemOrder.Secondary, Command = new Command(async () => await App.Navigator.NavigateDetailToPage(new RSSMainPage())) });
+                    await App.Navigator.NavigateDetailToPage(feedPage);
                     break;
 
                 default:
-                    // From a row: by the action's column the target is filtered on that value;
-                    // without a column the row itself becomes the selected record.
+                    // From a row: the target is filtered on the row's values (by the action's
+                    // column when it has one), so it shows the matching rows.
                     if (record != null)
-                        context.Parameters = action.AtColumn != null ? (object)GetKeyParameters(action, fieldDefinitions, record) : record;
+                        context.Parameters = GetKeyParameters(action, fieldDefinitions, record);
                     await App.Navigator.NavigateToGridPageAuto(context);
                     break;
             }

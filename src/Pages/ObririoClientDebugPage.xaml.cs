@@ -64,6 +64,16 @@ namespace Beltetro.Pages
 			var testPopup = new ActionsPopupPage();
 			await PopupNavigation.Instance.PushAsync(testPopup);
 		}
+
+		private async void OfflineItemsButton_Clicked(object sender, EventArgs e)
+		{
+			await Navigation.PushAsync(new OfflineItemsPage());
+		}
+
+		private async void VariablesButton_Clicked(object sender, EventArgs e)
+		{
+			await Navigation.PushAsync(new ObririoClientVariablesPage());
+		}
 	}
 
 	public class XParams

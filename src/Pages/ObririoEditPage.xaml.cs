@@ -171,7 +171,7 @@ namespace Beltetro.Pages
 
                 // Rows 3 and 4 of rootGrid come from the XAML row definitions; the hint row
                 // collapses to zero height when it is unused.
-                if (EditVM.SelectedAction.AType is enActionType.DataRepeater) 
+                if (EditVM.SelectedAction.AType is enActionType.DataRepeater || EditVM.SelectedAction.AType is enActionType.Automatization)
                 {
                     rootGrid.Children.Add(new Label { Text = "Tap on OK to execute action " + EditVM.SelectedAction.Name,
                         Margin = 10,

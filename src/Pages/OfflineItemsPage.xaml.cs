@@ -13,6 +13,8 @@ namespace Beltetro.Pages
 
         public OfflineItemsPage()
         {
+            Items = new ObservableCollection<OfflineWebResponse>(App.Database.GetOfflineResponsesAsync().Result);
+            BindingContext = this;
             InitializeComponent();
         }
 

@@ -21,6 +21,7 @@ namespace Beltetro.Pages
             base.OnAppearing();
             // The view model is bound only while the page is visible; OnDisappearing clears it.
             BindingContext = RSSFeedVM;
+            RSSFeedVM.RefreshCommand.Execute(null);
 
             RecalculateListSpanCount();
         }

@@ -38,7 +38,7 @@ namespace Beltetro.Pages
 					{
 						// One tab per loaded feed, in the view model's order, each bound to its
 						// own feed view model.
-						Children.Add(new RSSFeedPage { Title = rssViewModel.ObririoRssItem.Name, BindingContext = rssViewModel });		
+						Children.Add(new RSSFeedPage { Title = rssViewModel.ObririoRssItem.Name, RSSFeedVM = rssViewModel });		
 					}		
 				}
 				else

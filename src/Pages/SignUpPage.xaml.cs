@@ -48,7 +48,7 @@ namespace Beltetro.Pages
                     // The form data is handed to the settings before navigating, so the sign-in
                     // screen can be prefilled with what was entered here.
                     App.ViewModel.CurrentSettings.FillInData = signupData;
-                    await App.Navigator.NavigateDetailToPage(new SettingsTabsPage(),false);
+                    new NavigateToSettingsCommand().Execute(null);
                 }
                 else
                 {

@@ -201,12 +201,10 @@ namespace Beltetro.ViewModels
 			{ 
 				Text = "Filter", 
 				Command = GetOpenFilterCommand(), 
-				IsEnabled = false, 
 				Icon = new FileImageSource { File = "icon_filter.png" },
 				Order = ToolbarItemOrder.Secondary
 			};
-			// The binding overrides IsEnabled = false, so the item is enabled exactly while
-			// IsNotBusy is true in its binding context.
+			// The item is enabled exactly while IsNotBusy is true in its binding context.
 			item.SetBinding(MenuItem.IsEnabledProperty, "IsNotBusy");
 			return item;
 		}

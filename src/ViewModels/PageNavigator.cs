@@ -133,6 +133,7 @@ namespace Beltetro.ViewModels
             // The back-button value is written only when it differs from the settings value.
             if (NavigationPage.GetHasBackButton(navigationPage.CurrentPage) != App.ViewModel.CurrentSettings.NavigationShowBackButton)
                 NavigationPage.SetHasBackButton(navigationPage.CurrentPage, App.ViewModel.CurrentSettings.NavigationShowBackButton);
+            NavigationPage.SetHasNavigationBar(navigationPage.CurrentPage, !App.ViewModel.CurrentSettings.NavigationHideToolBar);
         }
 
         public async Task NavigateToDashboard(int dashboardID, IList<EParams> Parameters = null)

@@ -410,6 +410,7 @@ public class DataStore
             case enDataType.Int:
                 var n = Number(v, f);
                 if (n != decimal.Truncate(n)) throw new ProblemException($"{f.PubName}: '{Text(v)}' is not a whole number.");
+                if (n < long.MinValue || n > long.MaxValue) throw new ProblemException($"{f.PubName}: '{Text(v)}' is out of range.");
                 return (long)n;
             case enDataType.Decimal:
                 return Number(v, f);

@@ -87,6 +87,7 @@ namespace DeviceStandIn
             // As on a phone, the first page is on screen before the app's OnStart runs.
             device._transcript = new StringBuilder();
             device._ui.Invoke(() => device._app = createApp(), device.IdleTimeout);
+            device._app.RequestedThemeChanged += (_, e) => device.Print("THEME: " + e.RequestedTheme);
             device.Print(device.Screen());
             device._ui.Invoke(() => device._app.SendStart(), device.IdleTimeout);
             device.WaitIdle();
@@ -264,8 +265,11 @@ namespace DeviceStandIn
 
         // ---------------------------------------------------------------- pages
 
-        /// <summary>The pages on screen, outer ones first.</summary>
-        List<Page> VisiblePages()
+        /// <summary>
+        /// The pages on screen, outer ones first. With laidOut, also the page of a closed drawer: the
+        /// phone platforms lay it out (and it appears) with its FlyoutPage, open or not.
+        /// </summary>
+        List<Page> VisiblePages(bool laidOut = false)
         {
             var pages = new List<Page>();
             void Add(Page page)
@@ -278,7 +282,7 @@ namespace DeviceStandIn
                 switch (page)
                 {
                     case FlyoutPage flyout:
-                        if (flyout.IsPresented || ((IFlyoutPageController)flyout).ShouldShowSplitMode)
+                        if (laidOut || flyout.IsPresented || ((IFlyoutPageController)flyout).ShouldShowSplitMode)
                         {
                             Add(flyout.Flyout);
                         }
@@ -326,7 +330,7 @@ namespace DeviceStandIn
             {
                 page.IsPlatformEnabled = true;
             }
-            var visible = VisiblePages();
+            var visible = VisiblePages(true);
             foreach (var page in _shown.Except(visible).Reverse().ToList())
             {
                 _shown.Remove(page);
@@ -429,6 +433,10 @@ namespace DeviceStandIn
 
         void RenderToolbar(List<Line> lines, Page page)
         {
+            if (!NavigationPage.GetHasNavigationBar(page))
+            {
+                return; // the page hides its navigation bar, and with it the toolbar
+            }
             foreach (var item in page.ToolbarItems.Where(IsShown))
             {
                 var text = item.Text ?? SourceText(item.IconImageSource);
@@ -455,7 +463,8 @@ namespace DeviceStandIn
                     if (!string.IsNullOrEmpty(text))
                     {
                         var inGrid = element.Parent is Grid && element.Parent.Parent is SfDataGrid;
-                        Add((inGrid ? $"cell {Grid.GetRow(label)},{Grid.GetColumn(label)} " : "label ") + text, text);
+                        var italic = inGrid && label.FontAttributes.HasFlag(FontAttributes.Italic) ? " (italic)" : "";
+                        Add((inGrid ? $"cell {Grid.GetRow(label)},{Grid.GetColumn(label)} " : "label ") + text + ColorText(label.TextColor) + italic, text);
                     }
                     return;
                 case Button button:
@@ -595,6 +604,21 @@ namespace DeviceStandIn
                 ?? (depth > 1 ? values.OfType<Delegate>().Select(d => ClosureString(d, depth - 1)).FirstOrDefault(t => t != null) : null);
         }
 
+        /// <summary>
+        /// A text colour other than the screen's default (black) as " (name)", e.g. " (blue)", so
+        /// texts that pages mark by colour can be told apart.
+        /// </summary>
+        static string ColorText(Color color)
+        {
+            if (color == Color.Default || color == Color.Black)
+            {
+                return "";
+            }
+            var named = typeof(Color).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                .FirstOrDefault(f => f.FieldType == typeof(Color) && (Color)f.GetValue(null) == color);
+            return " (" + (named?.Name.ToLowerInvariant() ?? color.ToHex()) + ")";
+        }
+
         /// <summary>Text on one line: line breaks show as " | ".</summary>
         static string OneLine(string text) => string.Join(" | ", text.Trim().Split('\n').Select(l => l.TrimEnd('\r')));
 
@@ -629,6 +653,8 @@ namespace DeviceStandIn
                     throw new DeviceCommandException("An alert is open: answer it first.");
                 }
             }
+            // a row menu opened by the last long press can still be tapped by its text
+            var tapTarget = verb == "tap" ? Find(rest) : null;
             if (verb != "longpress")
             {
                 _contextCell = null;
@@ -636,7 +662,7 @@ namespace DeviceStandIn
             switch (verb)
             {
                 case "tap":
-                    Tap(Find(rest));
+                    Tap(tapTarget);
                     break;
                 case "type":
                     var (target, text) = FindWithArgument(rest, t => t is InputView or SearchBar or DatePicker or TimePicker or Row { Cell: EntryCell });

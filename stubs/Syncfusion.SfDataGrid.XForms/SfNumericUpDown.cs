@@ -30,7 +30,8 @@ namespace Syncfusion.SfNumericUpDown.XForms
         {
             Keyboard = Keyboard.Numeric;
             TextChanged += OnTextChanged;
-            // Once editing ends, the text shows the value that was taken from it.
+            // Once editing ends (return key or focus lost), the text shows the value that was taken from it.
+            Completed += (sender, e) => ShowValue();
             Unfocused += (sender, e) => ShowValue();
             ShowValue();
         }

@@ -59,6 +59,7 @@ namespace Beltetro.Tests
         public void Start()
         {
             Output = new StringWriter();
+            UseOwnDatabase();
             Device = Host.Platform.Start(DataFolder, Output);
         }
 
@@ -104,6 +105,24 @@ namespace Beltetro.Tests
             catch (IOException)
             {
             }
+        }
+
+        /// <summary>Stops the server stand-in, as when the network is gone.</summary>
+        public void StopServer()
+        {
+            _server.Kill(true);
+            _server.WaitForExit();
+        }
+
+        /// <summary>
+        /// App.Database is one per process and opens on first use: each start opens it anew, as a new
+        /// process would, in this session's data folder.
+        /// </summary>
+        void UseOwnDatabase()
+        {
+            typeof(Beltetro.App).GetField("_Database", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, new Lazy<Beltetro.Data.OfflineDatabase>(() => new Beltetro.Data.OfflineDatabase(
+                    Xamarin.Forms.DependencyService.Get<Beltetro.Interfaces.IFileHelper>().GetLocalFilePath("offline.db3"))));
         }
     }
 }
