@@ -94,6 +94,20 @@ namespace Beltetro.Tests
         }
 
         [Fact]
+        public async Task RowsPerPageLimitsTheRowsLoaded()
+        {
+            using var s = new AppSession();
+            await s.OpenWorkspace("Northwind Services");
+            await s.Do("swipe left");
+            var all = await s.Do("tap Calls");
+            Assert.Contains("picker #RowsPerPagePicker: 100", all);
+            Assert.Contains("cell 12,0", all);
+            var ten = await s.Do("pick RowsPerPagePicker 10");
+            Assert.Contains("cell 10,0", ten);
+            Assert.DoesNotContain("cell 11,0", ten);
+        }
+
+        [Fact]
         public async Task SearchFiltersOnServerAndClearingShowsAllRows()
         {
             using var s = new AppSession();
@@ -107,9 +121,6 @@ namespace Beltetro.Tests
             var all = await s.Do("type GridSearchBar");
             Assert.Contains("cell 8,0 USB-C hub", all);
             Assert.DoesNotContain("Full text", all);
-            var ten = await s.Do("pick RowsPerPagePicker 10");
-            Assert.Contains("picker #RowsPerPagePicker: 10", ten);
-            Assert.Contains("cell 8,0 USB-C hub", ten);
             Assert.DoesNotContain("GridSearchBar", await s.Do("tap Toggle paging/search"));
             Assert.Contains("search #GridSearchBar", await s.Do("tap Toggle paging/search"));
         }
