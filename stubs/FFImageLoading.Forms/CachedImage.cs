@@ -1,6 +1,6 @@
 // Stand-in for the FFImageLoading CachedImage control: an Image that shows its Source. The
 // placeholder, fade, retry and cache settings the pages set are kept as bindable properties;
-// nothing is cached here, so every CacheType behaves like None.
+// nothing is cached here (the pages ask for CacheType None).
 using Xamarin.Forms;
 
 namespace FFImageLoading.Forms

@@ -9,7 +9,6 @@ namespace Plugin.Toasts
     {
         string Title { get; }
         string Description { get; }
-        bool IsClickable { get; }
     }
 
     public class NotificationOptions : INotificationOptions
@@ -21,14 +20,11 @@ namespace Plugin.Toasts
 
     public enum NotificationAction
     {
-        Timeout,
-        Clicked,
-        Dismissed
+        Timeout
     }
 
     public interface INotificationResult
     {
-        NotificationAction Action { get; }
     }
 
     public class NotificationResult : INotificationResult

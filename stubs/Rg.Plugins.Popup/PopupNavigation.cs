@@ -11,9 +11,9 @@ namespace Rg.Plugins.Popup.Contracts
 {
     public interface IPopupNavigation
     {
-        Task PushAsync(PopupPage page, bool animate = true);
+        Task PushAsync(PopupPage page);
 
-        Task PopAsync(bool animate = true);
+        Task PopAsync();
     }
 }
 
@@ -27,21 +27,21 @@ namespace Rg.Plugins.Popup.Services
         {
             private static INavigation Navigation => Application.Current.MainPage.Navigation;
 
-            public async Task PushAsync(PopupPage page, bool animate = true)
+            public async Task PushAsync(PopupPage page)
             {
                 await page.AppearingAnimationBegin();
-                await Navigation.PushModalAsync(page, animate);
+                await Navigation.PushModalAsync(page);
                 await page.AppearingAnimationEnd();
             }
 
-            public async Task PopAsync(bool animate = true)
+            public async Task PopAsync()
             {
                 var page = Navigation.ModalStack.LastOrDefault() as PopupPage;
                 if (page == null)
                     throw new InvalidOperationException("No popup page is open.");
 
                 await page.DisappearingAnimationBegin();
-                await Navigation.PopModalAsync(animate);
+                await Navigation.PopModalAsync();
                 await page.DisappearingAnimationEnd();
             }
         }
@@ -53,9 +53,9 @@ namespace Rg.Plugins.Popup.Extensions
     public static class NavigationExtension
     {
         /// <summary>Closes the top popup, whichever page's Navigation it is called on.</summary>
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true)
+        public static Task PopPopupAsync(this INavigation sender)
         {
-            return Services.PopupNavigation.Instance.PopAsync(animate);
+            return Services.PopupNavigation.Instance.PopAsync();
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Rg.Plugins.Popup PopupPage: a ContentPage that PopupNavigation shows as a modal
 // page over the current one. The animation hooks are called around push and pop (there is no
-// animation to run); a click on the background closes the popup when CloseWhenBackgroundIsClicked.
+// animation to run). The device has no background to click: CloseWhenBackgroundIsClicked and
+// OnBackgroundClicked are only kept for the page that sets and overrides them.
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -15,16 +16,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
-        }
-
-        /// <summary>
-        /// Reports a click outside the popup's content; the popup closes when OnBackgroundClicked
-        /// says so.
-        /// </summary>
-        public async Task SendBackgroundClick()
-        {
-            if (OnBackgroundClicked())
-                await Services.PopupNavigation.Instance.PopAsync();
         }
 
         protected virtual bool OnBackgroundClicked()

@@ -1,7 +1,7 @@
 // Stand-in for the Syncfusion check box and its toggle button base (Syncfusion.XForms.Buttons): written
 // from their callers (Pages/ObririoEditPage.xaml.cs, Pages/DataListView.xaml.cs, Pages/DataPagerView.xaml.cs,
 // ViewModels/SfGridViewModel.cs). A Xamarin.Forms Button whose click cycles the checked state; the check
-// box shows the state in its text: "[x] Caption", "[ ] Caption", "[-] Caption" (indeterminate).
+// box shows the state as its text: "[x]", "[ ]", "[-]" (indeterminate).
 using System;
 using Xamarin.Forms;
 
@@ -14,9 +14,6 @@ namespace Syncfusion.XForms.Buttons
             BindableProperty.Create(nameof(IsChecked), typeof(bool?), typeof(ToggleButton), false,
                 coerceValue: (bindable, value) => ToNullableBool(value),
                 propertyChanged: (bindable, oldValue, newValue) => ((ToggleButton)bindable).OnIsCheckedChanged());
-
-        public static readonly BindableProperty HorizontalTextAlignmentProperty =
-            BindableProperty.Create(nameof(HorizontalTextAlignment), typeof(TextAlignment), typeof(ToggleButton), TextAlignment.Center);
 
         public ToggleButton()
         {
@@ -32,11 +29,8 @@ namespace Syncfusion.XForms.Buttons
         /// <summary>Whether a click can lead to the indeterminate (null) state.</summary>
         public bool IsThreeState { get; set; }
 
-        public TextAlignment HorizontalTextAlignment
-        {
-            get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty);
-            set => SetValue(HorizontalTextAlignmentProperty, value);
-        }
+        /// <summary>Recorded only: the state mark is the whole text.</summary>
+        public TextAlignment HorizontalTextAlignment { get; set; }
 
         protected virtual void OnIsCheckedChanged()
         {
@@ -85,8 +79,6 @@ namespace Syncfusion.XForms.Buttons
 
     public class SfCheckBox : ToggleButton
     {
-        private string _caption = string.Empty;
-
         public SfCheckBox()
         {
             ShowState();
@@ -98,27 +90,9 @@ namespace Syncfusion.XForms.Buttons
             ShowState();
         }
 
-        protected override void OnPropertyChanged(string propertyName = null)
-        {
-            base.OnPropertyChanged(propertyName);
-            // Text set from outside is the caption; the shown text is the state mark and the caption.
-            // (A Text set while Text changes is applied afterwards, so the shown text is recognised by value.)
-            if (propertyName == TextProperty.PropertyName && Text != StateText())
-            {
-                _caption = Text ?? string.Empty;
-                ShowState();
-            }
-        }
-
         private void ShowState()
         {
-            Text = StateText();
-        }
-
-        private string StateText()
-        {
-            var mark = IsChecked == true ? "[x]" : IsChecked == false ? "[ ]" : "[-]";
-            return _caption.Length == 0 ? mark : mark + " " + _caption;
+            Text = IsChecked == true ? "[x]" : IsChecked == false ? "[ ]" : "[-]";
         }
     }
 }

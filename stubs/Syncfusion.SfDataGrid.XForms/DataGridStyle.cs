@@ -26,11 +26,5 @@ namespace Syncfusion.SfDataGrid.XForms
         {
             return Color.Black;
         }
-
-        /// <summary>Background of every second record row; the record background by default.</summary>
-        public virtual Color GetAlternatingRowBackgroundColor()
-        {
-            return GetRecordBackgroundColor();
-        }
     }
 }

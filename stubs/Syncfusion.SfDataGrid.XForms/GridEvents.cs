@@ -18,19 +18,14 @@ namespace Syncfusion.SfDataGrid.XForms
         public int RowIndex { get; }
 
         public int ColumnIndex { get; }
-
-        public override string ToString() => $"({RowIndex}, {ColumnIndex})";
     }
 
     public class GridTappedEventArgs : EventArgs
     {
-        public GridTappedEventArgs(RowColumnIndex rowColumnIndex, object rowData)
+        public GridTappedEventArgs(object rowData)
         {
-            RowColumnIndex = rowColumnIndex;
             RowData = rowData;
         }
-
-        public RowColumnIndex RowColumnIndex { get; }
 
         /// <summary>The item of the tapped row; null for the header row.</summary>
         public object RowData { get; }
@@ -73,7 +68,7 @@ namespace Syncfusion.SfDataGrid.XForms
 
     public class GridRowSizingOptions
     {
-        /// <summary>Whether hidden columns count when measuring a row.</summary>
+        /// <summary>The page sets false: hidden columns have no cells and never count when measuring a row.</summary>
         public bool CanIncludeHiddenColumns { get; set; }
     }
 
@@ -82,7 +77,7 @@ namespace Syncfusion.SfDataGrid.XForms
         /// <summary>The height the cells of a row need to show their whole text.</summary>
         public static double GetRowHeight(SfDataGrid dataGrid, int rowIndex, GridRowSizingOptions options)
         {
-            return dataGrid.MeasureRowHeight(rowIndex, options?.CanIncludeHiddenColumns ?? false);
+            return dataGrid.MeasureRowHeight(rowIndex);
         }
     }
 

@@ -64,7 +64,7 @@ namespace Syncfusion.SfDataGrid.XForms
                 IOrderedEnumerable<object> ordered = null;
                 foreach (var description in sorting)
                 {
-                    var getter = GetValueGetter(description.ColumnName, DataOperation.Sorting);
+                    var getter = GetValueGetter(description.ColumnName);
                     var name = description.ColumnName;
                     Func<object, object> key = item => getter(name, item);
                     var descending = description.SortDirection == ListSortDirection.Descending;
@@ -78,35 +78,23 @@ namespace Syncfusion.SfDataGrid.XForms
         }
 
         /// <summary>
-        /// A getter (property name, record) -> value for a plain property path of the source's item
-        /// type ("Name", "Customer.Name"); null when it cannot build one (an index in the path, or an
-        /// item type that is not known from the source).
+        /// A getter (property name, record) -> value for a property of the source's item type;
+        /// null when it cannot build one (no such property, e.g. "Values[Name]", or an item type
+        /// that is not known from the source).
         /// </summary>
         public virtual Expression<Func<string, object, object>> GetExpressionFunc(string propertyName, DataOperation operation = DataOperation.Default, DataReflectionMode reflectionMode = DataReflectionMode.Default)
         {
             var itemType = GetItemType();
-            if (itemType == null || string.IsNullOrEmpty(propertyName) || propertyName.IndexOf('[') >= 0)
+            var property = itemType?.GetRuntimeProperty(propertyName);
+            if (property == null || property.GetMethod == null || property.GetIndexParameters().Length > 0)
             {
                 return null;
             }
 
             var nameParameter = Expression.Parameter(typeof(string), "propertyName");
             var recordParameter = Expression.Parameter(typeof(object), "record");
-            var item = Expression.Variable(itemType, "item");
-            var body = ReadPath(item, propertyName.Split('.'), 0);
-            if (body == null)
-            {
-                return null;
-            }
-
-            // Records of another type than the source's item type give null, as a missing value.
-            var typed = Expression.Block(
-                new[] { item },
-                Expression.Condition(
-                    Expression.TypeIs(recordParameter, itemType),
-                    Expression.Block(Expression.Assign(item, Expression.Convert(recordParameter, itemType)), body),
-                    Expression.Constant(null, typeof(object))));
-            return Expression.Lambda<Func<string, object, object>>(typed, nameParameter, recordParameter);
+            var body = Expression.Convert(Expression.Property(Expression.Convert(recordParameter, itemType), property), typeof(object));
+            return Expression.Lambda<Func<string, object, object>>(body, nameParameter, recordParameter);
         }
 
         public ItemPropertiesProvider GetPropertyAccessProvider()
@@ -115,14 +103,13 @@ namespace Syncfusion.SfDataGrid.XForms
         }
 
         /// <summary>The compiled getter of a property path: GetExpressionFunc's, else the properties provider.</summary>
-        internal Func<string, object, object> GetValueGetter(string propertyName, DataOperation operation = DataOperation.Default)
+        internal Func<string, object, object> GetValueGetter(string propertyName)
         {
-            var key = operation + ":" + propertyName;
-            if (!_getters.TryGetValue(key, out var getter))
+            if (!_getters.TryGetValue(propertyName, out var getter))
             {
-                getter = GetExpressionFunc(propertyName, operation)?.Compile()
+                getter = GetExpressionFunc(propertyName)?.Compile()
                     ?? ((name, record) => _propertiesProvider.GetValue(record, name));
-                _getters[key] = getter;
+                _getters[propertyName] = getter;
             }
             return getter;
         }
@@ -144,38 +131,6 @@ namespace Syncfusion.SfDataGrid.XForms
                 .FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
             var itemType = enumerable?.GetGenericArguments()[0];
             return itemType == typeof(object) ? null : itemType;
-        }
-
-        private static Expression ReadPath(Expression instance, string[] names, int index)
-        {
-            if (index == names.Length)
-            {
-                return Expression.Convert(instance, typeof(object));
-            }
-
-            var property = instance.Type.GetRuntimeProperty(names[index].Trim());
-            if (property == null || property.GetMethod == null || property.GetIndexParameters().Length > 0)
-            {
-                return null;
-            }
-
-            Expression access = Expression.Property(instance, property);
-            if (index + 1 == names.Length || property.PropertyType.IsValueType)
-            {
-                return ReadPath(access, names, index + 1);
-            }
-
-            // A null step in the middle of the path gives null.
-            var step = Expression.Variable(property.PropertyType, "step");
-            var rest = ReadPath(step, names, index + 1);
-            if (rest == null)
-            {
-                return null;
-            }
-            return Expression.Block(
-                new[] { step },
-                Expression.Assign(step, access),
-                Expression.Condition(Expression.Equal(step, Expression.Constant(null, property.PropertyType)), Expression.Constant(null, typeof(object)), rest));
         }
 
         private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -1,8 +1,8 @@
 // Stand-in for the Syncfusion data grid control (Syncfusion.SfDataGrid.XForms): written from its callers
 // (Pages/SfGridPage.xaml(.cs), Views/DashItemGridViewCell.xaml, ViewModels/SfGridViewModel.cs). It is a
 // Grid (the app's XAML sets Grid spacing on it) holding one inner Grid of real views: a header row, then one row per record with one cell
-// per visible column, each read through the column's MappingName. Taps on a cell raise GridTapped /
-// GridTappedCommand (a header tap also sorts when AllowSorting); SendLongPressed raises GridLongPressed.
+// per visible column, each read through the column's MappingName. A tap on a cell runs
+// GridTappedCommand (a header tap also sorts when AllowSorting); SendLongPressed runs GridLongPressedCommand.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Input;
 using Syncfusion.Data;
 using Xamarin.Forms;
@@ -32,13 +31,11 @@ namespace Syncfusion.SfDataGrid.XForms
         private const double DefaultTextSize = 14;
 
         private readonly Dictionary<View, CellInfo> _cells = new Dictionary<View, CellInfo>();
-        private readonly List<GridColumn> _watchedColumns = new List<GridColumn>();
         private Columns _columns;
         private SortColumnDescriptionCollection _sortColumnDescriptions;
         private GridQueryableCollectionViewWrapper _view;
         private DataGridStyle _gridStyle = new DataGridStyle();
         private ColumnSizer _columnSizer = ColumnSizer.None;
-        private bool _autoGenerateColumns = true;
         private double _headerRowHeight = 40;
         private double _rowHeight = 40;
         private bool _loadPending;
@@ -51,10 +48,6 @@ namespace Syncfusion.SfDataGrid.XForms
             _initialized = true;
             Refresh();
         }
-
-        public event EventHandler<GridTappedEventArgs> GridTapped;
-
-        public event EventHandler<GridLongPressedEventArgs> GridLongPressed;
 
         public event EventHandler<GridLoadedEventArgs> GridLoaded;
 
@@ -94,7 +87,6 @@ namespace Syncfusion.SfDataGrid.XForms
                 // No columns (e.g. a null assigned) is an empty collection.
                 _columns = value ?? new Columns();
                 _columns.CollectionChanged += Columns_CollectionChanged;
-                WatchColumns();
                 Refresh();
             }
         }
@@ -115,8 +107,8 @@ namespace Syncfusion.SfDataGrid.XForms
             }
         }
 
-        /// <summary>Columns made from the public properties of the item type when true and Columns is empty.</summary>
-        public bool AutoGenerateColumns { get => _autoGenerateColumns; set { _autoGenerateColumns = value; Refresh(); } }
+        /// <summary>The pages set false: the grid shows Columns and never makes columns of its own.</summary>
+        public bool AutoGenerateColumns { get; set; }
 
         public ColumnSizer ColumnSizer { get => _columnSizer; set { _columnSizer = value; Refresh(); } }
 
@@ -167,7 +159,6 @@ namespace Syncfusion.SfDataGrid.XForms
             }
 
             var args = new GridLongPressedEventArgs(info.Index, info.RowData);
-            GridLongPressed?.Invoke(this, args);
             var command = GridLongPressedCommand;
             if (command != null && command.CanExecute(args))
             {
@@ -175,80 +166,15 @@ namespace Syncfusion.SfDataGrid.XForms
             }
         }
 
-        /// <summary>Height a row's cells need for their text (row 0 = header).</summary>
-        internal double MeasureRowHeight(int rowIndex, bool includeHiddenColumns)
+        /// <summary>Height a row's cells need for their text (row 0 = header); hidden columns have no cells.</summary>
+        internal double MeasureRowHeight(int rowIndex)
         {
             double height = 0;
             foreach (var cell in _cells.Where(c => c.Value.Index.RowIndex == rowIndex))
             {
                 height = Math.Max(height, MeasureCell(cell.Key));
             }
-
-            if (includeHiddenColumns && rowIndex > 0 && _view != null)
-            {
-                // Hidden columns have no cells: measure the text they would show.
-                var records = _view.Records;
-                if (rowIndex - 1 < records.Count)
-                {
-                    var record = records[rowIndex - 1];
-                    foreach (var column in GetColumns().Where(c => c.IsHidden && !(c is GridImageColumn) && !(c is GridTemplateColumn)))
-                    {
-                        var text = column.FormatValue(ReadValue(column, record));
-                        height = Math.Max(height, TextHeight(text, column.CellTextSize));
-                    }
-                }
-            }
             return height > 0 ? height : (rowIndex == 0 ? HeaderRowHeight : RowHeight);
-        }
-
-        private IList<GridColumn> GetColumns()
-        {
-            if (Columns.Count > 0 || !AutoGenerateColumns || _view == null)
-            {
-                return Columns;
-            }
-            return GenerateColumns();
-        }
-
-        /// <summary>One column per public readable property of the item type (numbers, dates, booleans by type).</summary>
-        private IList<GridColumn> GenerateColumns()
-        {
-            var source = _view.SourceCollection;
-            var itemType = source.GetType().GetInterfaces()
-                .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))
-                .Select(i => i.GetGenericArguments()[0])
-                .FirstOrDefault(t => t != typeof(object))
-                ?? source.Cast<object>().FirstOrDefault(item => item != null)?.GetType();
-            if (itemType == null || itemType == typeof(string) || itemType.IsPrimitive)
-            {
-                return new List<GridColumn>();
-            }
-
-            var generated = new List<GridColumn>();
-            foreach (var property in itemType.GetRuntimeProperties())
-            {
-                if (property.GetMethod == null || !property.GetMethod.IsPublic || property.GetMethod.IsStatic || property.GetIndexParameters().Length > 0)
-                {
-                    continue;
-                }
-                var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                GridColumn column;
-                if (type == typeof(bool))
-                    column = new GridSwitchColumn();
-                else if (type == typeof(DateTime) || type == typeof(DateTimeOffset))
-                    column = new GridDateTimeColumn();
-                else if (type == typeof(int) || type == typeof(long) || type == typeof(short) || type == typeof(byte))
-                    column = new GridNumericColumn { NumberDecimalDigits = 0 };
-                else if (type == typeof(double) || type == typeof(decimal) || type == typeof(float))
-                    column = new GridNumericColumn();
-                else if (type == typeof(byte[]) || typeof(ImageSource).IsAssignableFrom(type))
-                    column = new GridImageColumn();
-                else
-                    column = new GridTextColumn();
-                column.MappingName = property.Name;
-                generated.Add(column);
-            }
-            return generated;
         }
 
         private void OnItemsSourceChanged()
@@ -287,26 +213,6 @@ namespace Syncfusion.SfDataGrid.XForms
 
         private void Columns_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            WatchColumns();
-            Refresh();
-        }
-
-        private void WatchColumns()
-        {
-            foreach (var column in _watchedColumns)
-            {
-                column.PropertyChanged -= Column_PropertyChanged;
-            }
-            _watchedColumns.Clear();
-            foreach (var column in _columns.Where(c => c != null))
-            {
-                column.PropertyChanged += Column_PropertyChanged;
-                _watchedColumns.Add(column);
-            }
-        }
-
-        private void Column_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
             Refresh();
         }
 
@@ -325,8 +231,7 @@ namespace Syncfusion.SfDataGrid.XForms
 
             _cells.Clear();
             var grid = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
-            var columns = GetColumns();
-            var visible = columns.Select((column, index) => new { column, index }).Where(c => c.column != null && !c.column.IsHidden).ToList();
+            var visible = Columns.Select((column, index) => new { column, index }).Where(c => c.column != null && !c.column.IsHidden).ToList();
 
             for (var i = 0; i < visible.Count; i++)
             {
@@ -349,7 +254,7 @@ namespace Syncfusion.SfDataGrid.XForms
             for (var r = 0; r < records.Count; r++)
             {
                 var record = records[r];
-                var background = r % 2 == 0 ? GridStyle.GetRecordBackgroundColor() : GridStyle.GetAlternatingRowBackgroundColor();
+                var background = GridStyle.GetRecordBackgroundColor();
                 for (var i = 0; i < visible.Count; i++)
                 {
                     var cell = CreateRecordCell(visible[i].column, record);
@@ -391,8 +296,7 @@ namespace Syncfusion.SfDataGrid.XForms
 
         private void OnCellTapped(RowColumnIndex index, object rowData)
         {
-            var args = new GridTappedEventArgs(index, rowData);
-            GridTapped?.Invoke(this, args);
+            var args = new GridTappedEventArgs(rowData);
             var command = GridTappedCommand;
             if (command != null && command.CanExecute(args))
             {
@@ -401,11 +305,7 @@ namespace Syncfusion.SfDataGrid.XForms
 
             if (index.RowIndex == 0 && AllowSorting)
             {
-                var columns = GetColumns();
-                if (index.ColumnIndex < columns.Count)
-                {
-                    SortBy(columns[index.ColumnIndex].MappingName);
-                }
+                SortBy(Columns[index.ColumnIndex].MappingName);
             }
         }
 

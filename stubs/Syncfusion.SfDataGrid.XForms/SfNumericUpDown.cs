@@ -20,9 +20,6 @@ namespace Syncfusion.SfNumericUpDown.XForms
                 coerceValue: (bindable, value) => ((SfNumericUpDown)bindable).ToNumber(value),
                 propertyChanged: (bindable, oldValue, newValue) => ((SfNumericUpDown)bindable).OnValueChanged());
 
-        private bool _allowNull;
-        private int _maximumDecimalDigits = 2;
-        private ParsingMode _parsingMode = ParsingMode.Decimal;
         private bool _typing;
         private bool _showingValue;
 
@@ -43,29 +40,14 @@ namespace Syncfusion.SfNumericUpDown.XForms
             set => SetValue(ValueProperty, value);
         }
 
+        // The page sets these before Value, so they apply to every value set or typed.
+
         /// <summary>Whether an empty editor gives a null Value (otherwise 0).</summary>
-        public bool AllowNull
-        {
-            get => _allowNull;
-            set { _allowNull = value; Renormalize(); }
-        }
+        public bool AllowNull { get; set; }
 
-        public int MaximumDecimalDigits
-        {
-            get => _maximumDecimalDigits;
-            set { _maximumDecimalDigits = value; Renormalize(); }
-        }
+        public int MaximumDecimalDigits { get; set; } = 2;
 
-        public ParsingMode ParsingMode
-        {
-            get => _parsingMode;
-            set { _parsingMode = value; Renormalize(); }
-        }
-
-        private void Renormalize()
-        {
-            Value = ToNumber(Value);
-        }
+        public ParsingMode ParsingMode { get; set; } = ParsingMode.Decimal;
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
         {

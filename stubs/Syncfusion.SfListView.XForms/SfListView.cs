@@ -2,8 +2,9 @@
 // Grid.RowSpacing on the list, which only a Grid accepts) whose child is a StackLayout holding, for
 // each item of its DataSource (ItemsSource after Filter), the view made from ItemTemplate (or
 // SelectedItemTemplate for the selected item), group header views when the DataSource has
-// GroupDescriptors, and the footer view. A tap on an item or group header raises ItemTapped and
-// TapCommand; a tap on a header also collapses/expands its group when allowed.
+// GroupDescriptors, and the footer view. A tap on an item or group header runs TapCommand; a tap
+// on a header also collapses/expands its group when allowed. Taps do not select: SelectedItem
+// comes from its binding.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -23,14 +24,12 @@ namespace Syncfusion.ListView.XForms
 
     public enum AutoFitMode
     {
-        None,
         Height
     }
 
     public enum SelectionMode
     {
-        None,
-        Single
+        None
     }
 
     public class ItemTappedEventArgs : EventArgs
@@ -77,9 +76,6 @@ namespace Syncfusion.ListView.XForms
         public static readonly BindableProperty ItemSpacingProperty =
             BindableProperty.Create(nameof(ItemSpacing), typeof(Thickness), typeof(SfListView), default(Thickness), propertyChanged: OnLookChanged);
 
-        public static readonly BindableProperty SelectionBackgroundColorProperty =
-            BindableProperty.Create(nameof(SelectionBackgroundColor), typeof(Color), typeof(SfListView), Color.Default, propertyChanged: OnLookChanged);
-
         public static readonly BindableProperty LayoutManagerProperty =
             BindableProperty.Create(nameof(LayoutManager), typeof(LayoutBase), typeof(SfListView), null, propertyChanged: OnLayoutManagerChanged);
 
@@ -95,8 +91,6 @@ namespace Syncfusion.ListView.XForms
             Children.Add(panel);
             DataSource = new DataSource.DataSource();
         }
-
-        public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
         public IEnumerable ItemsSource
         {
@@ -154,12 +148,19 @@ namespace Syncfusion.ListView.XForms
             set => SetValue(ItemSpacingProperty, value);
         }
 
-        /// <summary>Background of the selected item's view when there is no SelectedItemTemplate.</summary>
-        public Color SelectionBackgroundColor
-        {
-            get => (Color)GetValue(SelectionBackgroundColorProperty);
-            set => SetValue(SelectionBackgroundColorProperty, value);
-        }
+        // The following only record the page's choice: the pages that set SelectionBackgroundColor also
+        // set SelectedItemTemplate (the selected look), taps never select, item views size to their content.
+        public Color SelectionBackgroundColor { get; set; }
+
+        public SelectionMode SelectionMode { get; set; }
+
+        public AutoFitMode AutoFitMode { get; set; }
+
+        public bool IsStickyHeader { get; set; }
+
+        public bool IsStickyFooter { get; set; }
+
+        public bool IsScrollBarVisible { get; set; }
 
         public LayoutBase LayoutManager
         {
@@ -183,18 +184,6 @@ namespace Syncfusion.ListView.XForms
 
         /// <summary>When true, a tap on a group header hides or shows that group's items.</summary>
         public bool AllowGroupExpandCollapse { get; set; }
-
-        /// <summary>Only taps select: with None a tap leaves SelectedItem unchanged.</summary>
-        public SelectionMode SelectionMode { get; set; } = SelectionMode.Single;
-
-        // Item views size to their content here, so the following only record the page's choice.
-        public AutoFitMode AutoFitMode { get; set; }
-
-        public bool IsStickyHeader { get; set; }
-
-        public bool IsStickyFooter { get; set; }
-
-        public bool IsScrollBarVisible { get; set; } = true;
 
         internal View GetRow(int rowIndex)
         {
@@ -249,8 +238,6 @@ namespace Syncfusion.ListView.XForms
                 var item = items[i];
                 var selected = SelectedItem != null && Equals(item, SelectedItem);
                 var view = CreateView(selected && SelectedItemTemplate != null ? SelectedItemTemplate : ItemTemplate, item);
-                if (selected && SelectedItemTemplate == null && SelectionBackgroundColor != Color.Default)
-                    view.BackgroundColor = SelectionBackgroundColor;
                 var m = view.Margin;
                 var s = ItemSpacing;
                 view.Margin = new Thickness(m.Left + s.Left, m.Top + s.Top, m.Right + s.Right, m.Bottom + s.Bottom);
@@ -295,7 +282,7 @@ namespace Syncfusion.ListView.XForms
             }
             else
             {
-                view = content as View ?? new Label { Text = context?.ToString() };
+                view = (View)content;
             }
 
             if (context != null)
@@ -316,21 +303,14 @@ namespace Syncfusion.ListView.XForms
                 return;
 
             var args = new ItemTappedEventArgs(itemData);
-            ItemTapped?.Invoke(this, args);
             if (TapCommand != null && TapCommand.CanExecute(args))
                 TapCommand.Execute(args);
 
-            if (itemData is GroupResult group)
+            if (itemData is GroupResult group && AllowGroupExpandCollapse)
             {
-                if (!AllowGroupExpandCollapse)
-                    return;
                 if (!collapsedGroupKeys.Remove(group.Key))
                     collapsedGroupKeys.Add(group.Key);
                 Rebuild();
-            }
-            else if (SelectionMode != SelectionMode.None)
-            {
-                SelectedItem = itemData;
             }
         }
 
@@ -363,9 +343,9 @@ namespace Syncfusion.ListView.XForms
 
         private static void OnSelectedItemChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            // Only a selected look (template or background) needs the views made again.
+            // Only a selected look needs the views made again.
             var list = (SfListView)bindable;
-            if (list.SelectedItemTemplate != null || list.SelectionBackgroundColor != Color.Default)
+            if (list.SelectedItemTemplate != null)
                 list.Rebuild();
         }
 
