@@ -136,9 +136,20 @@ namespace OBRIRIO.Client
             }
         }
 
+        /// <summary>
+        /// The countries for sign-up; none when the server cannot give them (the reason is in Console.Output).
+        /// </summary>
         public async Task<IEnumerable<Country>> GetCountries()
         {
-            return await GetJson<List<Country>>(HttpMethod.Get, "/api/countries");
+            try
+            {
+                return await GetJson<List<Country>>(HttpMethod.Get, "/api/countries");
+            }
+            catch
+            {
+                // Send has written the reason to the console.
+                return new List<Country>();
+            }
         }
 
         public async Task<RestResult> SignUp(SignUpData data)

@@ -198,9 +198,12 @@ namespace Beltetro.Common
 
                 default:
                     // From a row: the target is filtered on the row's values (by the action's
-                    // column when it has one), so it shows the matching rows.
+                    // column when it has one), so it shows the matching rows. Without a row, a
+                    // grid's parameters carry on only to its own data set.
                     if (record != null)
                         context.Parameters = GetKeyParameters(action, fieldDefinitions, record);
+                    else if (context.SourceDataTable != null && context.SourceDataTable.Action?.IDDst != action.IDDst)
+                        context.Parameters = null;
                     await App.Navigator.NavigateToGridPageAuto(context);
                     break;
             }

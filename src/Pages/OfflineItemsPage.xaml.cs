@@ -24,10 +24,12 @@ namespace Beltetro.Pages
             if (e.Item == null) return;
             // Each tap builds a new page whose editor shows the stored response; an item of
             // another type gives a null text.
-            await App.Navigator.NavigateDetailToPage(new ContentPage()
+            var page = new ContentPage()
             {
                 Content = new Editor() { Text = (e.Item as OfflineWebResponse)?.Response, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.StartAndExpand }
-            }, false);
+            };
+            // Signed out, this page is on the sign-in screen's own navigation stack.
+            await (Application.Current.MainPage == App.MasterDetailPage ? App.Navigator.NavigateDetailToPage(page, false) : Navigation.PushAsync(page));
 
             //Deselect Item
             ((ListView)sender).SelectedItem = null;

@@ -228,6 +228,7 @@ namespace Beltetro.ViewModels
 		public override void DoCloneNavVM(NavigationViewModel cloned)
 		{
 			base.DoCloneNavVM(cloned);
+			cloned.SourceDataTable = DataTable;
 		}
 
 		#endregion

@@ -1,4 +1,4 @@
-// Stand-in for the business data server that the app's ERPIORESTClient talks to (the calls of brief/API.md):
+// Stand-in for the business data server: it serves the calls of src/Client/ERPIORESTClient.cs:
 // sign-in and sign-up, workspaces and logos, dashboards and tile data, data set actions, fields and rows,
 // saving and action runs, RSS feeds. Its data comes from seed.json beside it and is kept in memory while it
 // runs; every answer is computed from the seed and what was saved since.

@@ -1,6 +1,6 @@
 // Stand-in for the phone's screen and touch input: prints the visible pages as numbered lines and
-// turns text commands (tap, type, pick, toggle, swipe, longpress, back, answer, wait, show, quit)
-// into the calls a platform makes on Xamarin.Forms elements. Used by the host and by the tests.
+// turns text commands (tap, type, pick, toggle, swipe, longpress, back, answer, background, wait, show,
+// quit) into the calls a platform makes on Xamarin.Forms elements. Used by the host and by the tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -691,8 +691,13 @@ namespace DeviceStandIn
                 case "answer":
                     Answer(rest);
                     break;
+                case "background":
+                    // the user leaves the app and comes back to it
+                    _app.SendSleep();
+                    _app.SendResume();
+                    break;
                 default:
-                    throw new DeviceCommandException($"Unknown command '{verb}'. Commands: tap X, type X text, pick X item, toggle X, swipe left|right [X], longpress X, back, answer text, wait [ms], show, quit.");
+                    throw new DeviceCommandException($"Unknown command '{verb}'. Commands: tap X, type X text, pick X item, toggle X, swipe left|right [X], longpress X, back, answer text, background, wait [ms], show, quit.");
             }
         }
 

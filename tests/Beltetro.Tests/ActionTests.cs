@@ -128,7 +128,8 @@ namespace Beltetro.Tests
             Assert.Contains("cell 1,1 2", orders);
             Assert.DoesNotContain("cell 1,1 1", orders);
 
-            await s.Do("back");
+            // a header action to another data set opens it without this grid's key
+            Assert.Contains("cell 8,0 USB-C hub", await s.Do("tap Products"));
             await s.Do("tap Office chair");
             var dash = await s.Do("tap Product dashboard");
             Assert.Contains("== Product orders [ObririoCustomerDashItemsPage]", dash);

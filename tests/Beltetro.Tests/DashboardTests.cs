@@ -123,6 +123,15 @@ namespace Beltetro.Tests
             var menu = await s.Do("tap drawer");
             Assert.Contains("label Quantity by product", menu);
             Assert.DoesNotContain("label Top products by price", menu);
+
+            // an item of the dashboard in view opens with the key parameters of that dashboard
+            await s.Do("tap Quantity by product");
+            await s.Do("tap Office chair");
+            await s.Do("tap Product dashboard");
+            await s.Do("tap drawer");
+            var orders = await s.Do("tap Customers of this product");
+            Assert.Contains("cell 3,0 7", orders);
+            Assert.DoesNotContain("cell 4,0", orders);
         }
 
         [Fact]

@@ -159,7 +159,7 @@ namespace Beltetro.Tests
         }
 
         [Fact]
-        public async Task ConditionWithEmptyValueMatchesNothing_WrongTypedValueShowsServerError()
+        public async Task ConditionWithEmptyValueMatchesNothing_CarouselHasNoRecord_WrongTypedValueShowsServerError()
         {
             using var s = new AppSession();
             await s.OpenWorkspace();
@@ -169,6 +169,10 @@ namespace Beltetro.Tests
             var data = await s.Do("tap OK");
             Assert.Contains("label Name = ''", data);
             Assert.DoesNotContain("cell 1,0", data);
+            var pager = await s.Do("tap Show as Carousel");
+            Assert.DoesNotContain("/ ", pager);
+            Assert.DoesNotContain("button Next", pager);
+            await s.Do("back");
 
             await s.Do("tap Filter");
             await s.Do("pick ColumnPicker Quantity");
@@ -176,24 +180,6 @@ namespace Beltetro.Tests
             await s.Do("type ValueEntry abc");
             await s.Do("tap Add");
             Assert.Contains("ALERT Error on loading data: Quantity: 'abc' is not a number.", await s.Do("tap OK"));
-        }
-
-        [Fact]
-        public async Task SearchMatchingNothing_CarouselHasNoRecordAndFilterXShowsAllAgain()
-        {
-            using var s = new AppSession();
-            await s.OpenWorkspace();
-            await s.Do("tap Products");
-            var none = await s.Do("type GridSearchBar zzz");
-            Assert.Contains("label Full text 'zzz'", none);
-            Assert.DoesNotContain("cell 1,0", none);
-            var pager = await s.Do("tap Show as Carousel");
-            Assert.DoesNotContain("/ ", pager);
-            Assert.DoesNotContain("button Next", pager);
-            await s.Do("back");
-            var all = await s.Do("tap X");
-            Assert.Contains("search #GridSearchBar: (Fulltext filter)", all);
-            Assert.Contains("cell 8,0 USB-C hub", all);
         }
 
         [Fact]

@@ -46,10 +46,15 @@ namespace Beltetro.Tests
         public async Task SignUp_Refusals_ShowTheServerReason_SignInGoesBack()
         {
             using var s = new AppSession();
+            // no server address yet: no countries, nothing crashes
+            var screen = await s.Do("tap Sign up");
+            Assert.DoesNotContain("UNHANDLED", screen);
+            Assert.Contains("picker #CountriesPicker: (none)", screen);
+            await s.Do("tap Sign In");
             await s.Do("type ServerAddressEntry " + s.ServerUrl);
             await s.Do("tap Sign up");
 
-            var screen = await FillSignUp(s, "x@example.com", "secret12", "secret12");
+            screen = await FillSignUp(s, "x@example.com", "secret12", "secret12");
             Assert.Contains("ALERT Error on Sign Up: Password requires an uppercase character.", screen);
             await s.Do("answer OK");
             screen = await FillSignUp(s, "x@example.com", "Secret12", "Secret13");
@@ -74,7 +79,16 @@ namespace Beltetro.Tests
             Assert.Contains("== Debug settings [ObririoClientDebugPage]", screen);
             Assert.Contains("401 Wrong user name or password.", screen);
 
+            // signed out, the countries answer stored by the sign-up page opens from the stored responses
             await s.Do("toggle AllowOfflineSwitch");
+            await s.Do("back");
+            await s.Do("tap Sign up");
+            await s.Do("tap Sign In");
+            await s.Do("tap Debug settings");
+            await s.Do("tap Offline responses");
+            Assert.Contains("editor: [{\"Code\":\"AT\"", await s.Do("tap " + s.ServerUrl + "/api/countries"));
+            await s.Do("back");
+            await s.Do("back");
             screen = await s.Do("toggle IsOfflineSwitch");
             Assert.Contains("#AllowOfflineSwitch [on]", screen);
             Assert.Contains("#IsOfflineSwitch [on]", screen);
@@ -151,6 +165,9 @@ namespace Beltetro.Tests
             var screen = await s.SignIn();
             Assert.Contains("EVENT: Application.Settings.Login {}", screen);
             Assert.Contains("EVENT: Application.SettingsTabsPage.Disappearing {}", await s.Do("tap Demo Trading"));
+            screen = await s.Do("background");
+            Assert.Contains("EVENT: Application.Sleep {}", screen);
+            Assert.Contains("EVENT: Application.Resume {}", screen);
         }
     }
 }

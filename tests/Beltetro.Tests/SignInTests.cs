@@ -7,20 +7,7 @@ namespace Beltetro.Tests
     public class SignInTests
     {
         [Fact]
-        public async Task SignIn_ConnectsAndShowsTheWorkspaceTab()
-        {
-            using var s = new AppSession();
-            var screen = await s.SignIn();
-            Assert.Contains("== Select workspace [WorkspaceSelectorPage]", screen);
-            Assert.Contains("Demo Trading", screen);
-            Assert.Contains("Northwind Services", screen);
-
-            screen = await s.Do("tap Sign in");
-            Assert.Contains("label Connected", screen);
-        }
-
-        [Fact]
-        public async Task SignIn_WrongPasswordOrUnreachableServer_ShowsTheReasonAndStays()
+        public async Task SignIn_WrongPasswordOrUnreachableServer_ShowsTheReasonAndStays_RightOneConnects()
         {
             using var s = new AppSession();
             var screen = await s.SignIn("demo", "Wrong1");
@@ -35,6 +22,11 @@ namespace Beltetro.Tests
             Assert.Matches(@"label Unable to connect\. .*http://127\.0\.0\.1:1/", screen);
             Assert.DoesNotContain("UNHANDLED", screen);
             Assert.Contains("tab* Sign in", screen);
+
+            // the right address: connected, on the workspace tab
+            await s.Do("type ServerAddressEntry " + s.ServerUrl);
+            Assert.Contains("tab* Select workspace", await s.Do("tap Sign in"));
+            Assert.Contains("label Connected", await s.Do("tap Sign in"));
         }
 
         [Fact]

@@ -22,6 +22,9 @@ namespace Beltetro.Common.Commands
             }
 
             var context = await App.ViewModel.GetNavigationVM(null, item.Parent.Id, item.Id);
+            // An item of the dashboard in view opens with the parameters that dashboard was opened with.
+            if (App.ViewModel.WorkspaceContext is WorkspaceContextModel inView && inView.DashboardID == item.Parent.Id)
+                context.Parameters = inView.Parameters;
             if (context.SelectedDashboardItem != null)
                 await App.Navigator.NavigateToDashItem(context);
             else
