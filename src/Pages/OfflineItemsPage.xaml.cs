@@ -29,7 +29,7 @@ namespace Beltetro.Pages
                 Content = new Editor() { Text = (e.Item as OfflineWebResponse)?.Response, HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.StartAndExpand }
             };
             // Signed out, this page is on the sign-in screen's own navigation stack.
-            await (Application.Current.MainPage == App.MasterDetailPage ? App.Navigator.NavigateDetailToPage(page, false) : Navigation.PushAsync(page));
+            await (Common.Commands.NavigationCommand.MainScreenShown ? App.Navigator.NavigateDetailToPage(page, false) : Navigation.PushAsync(page));
 
             //Deselect Item
             ((ListView)sender).SelectedItem = null;

@@ -39,7 +39,7 @@ namespace Beltetro.Common.Commands
         /// <summary>
         /// True while the signed-in main screen (menu and detail) is shown.
         /// </summary>
-        protected static bool MainScreenShown
+        public static bool MainScreenShown
         {
             get { return App.Navigator != null && Application.Current.MainPage == App.MasterDetailPage; }
         }
