@@ -54,13 +54,14 @@ namespace Beltetro.Pages
             // ItemsSource is set from Actions on every appearance, replacing the XAML binding, so
             // Actions must be filled before the popup is shown.
             listView.ItemsSource = Actions;
-            // The handler is added each time the page appears and never removed, so a popup shown
-            // again raises OnActionSelected once per appearance.
+            // The handler is added each time the page appears and removed when it disappears, so
+            // a popup shown again raises OnActionSelected once per tap.
             this.listView.ItemTapped += this.ListView_ItemTapped;
         }
 
         protected override void OnDisappearing()
         {
+            this.listView.ItemTapped -= this.ListView_ItemTapped;
             base.OnDisappearing();
         }
 

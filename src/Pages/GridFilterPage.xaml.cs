@@ -67,7 +67,7 @@ namespace Beltetro.Pages
 
         private void InitializeConditionList()
         {
-            ConditionsList = new List<string> {"=", "LIKE", "<>", ">", "<", "=", "<=", ">="};
+            ConditionsList = new List<string> {"=", "LIKE", "<>", ">", "<", "<=", ">="};
         }
 
         private async void SortListView_ItemTapped(object sender, ItemTappedEventArgs e)
@@ -132,6 +132,8 @@ namespace Beltetro.Pages
         
         private void SortAddButton_OnClicked(object sender, EventArgs e)
         {
+            // No column to sort by: every field is hidden.
+            if (SortColumnPicker.SelectedIndex < 0) return;
             var selectedSortColumn = (sDCol)SortColumnPicker.ItemsSource[SortColumnPicker.SelectedIndex];
             // A sort entry carries no value. ParName and ValName both hold the column's SysName,
             // and Cond holds ASC or DESC.

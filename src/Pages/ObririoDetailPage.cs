@@ -26,7 +26,7 @@ namespace Beltetro.Pages
             set
             {
                 _navigationContext = value;
-                OnPropertyChanged("navigationContext"); // Property change notification                
+                OnPropertyChanged(nameof(NavigationVM)); // Property change notification                
             }
         }
         public bool ReadOnly { get; set; }

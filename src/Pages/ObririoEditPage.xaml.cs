@@ -27,7 +27,7 @@ namespace Beltetro.Pages
             set
             {
                 _navigationContext = value;
-                OnPropertyChanged("navigationContext");
+                OnPropertyChanged(nameof(EditVM));
             }
         }
 
@@ -200,13 +200,11 @@ namespace Beltetro.Pages
 
             if (param.DType != null)
             { 
-                if (param.EditType == enEditType.cAuto || 
-                    param.EditType == enEditType.cInvis || 
-                    param.EditType == enEditType.cHideAll)
+                if (param.EditType == enEditType.cAuto)
                 {
-                    // Auto, invisible and hidden-all parameters with a data type take their
-                    // concrete edit type from it. The parameter object itself is changed, so later
-                    // reads of EditType see the mapped type.
+                    // Auto parameters with a data type take their concrete edit type from it;
+                    // invisible and hidden-all ones keep theirs. The parameter object itself is
+                    // changed, so later reads of EditType see the mapped type.
                     param.EditType = XDataTable.DataTypeToEnEdit(param.DType);
                 }
             }
@@ -403,9 +401,9 @@ namespace Beltetro.Pages
                                 {
                                     await Notification.NotifyOS("Action " + EditVM.SelectedAction.Name + " failed.", exc.Message);
 
-                                    // This alert is raised from the pool thread after the page has
-                                    // usually been popped already.
-                                    await DisplayAlert("Error on executing action " + EditVM.SelectedAction.Name + ".", exc.Message, "OK");
+                                    // The page has usually been popped already, so the alert is
+                                    // shown on the main page, from the UI thread.
+                                    await Device.InvokeOnMainThreadAsync(() => Application.Current.MainPage.DisplayAlert("Error on executing action " + EditVM.SelectedAction.Name + ".", exc.Message, "OK"));
                                 }
                             });
                         }

@@ -12,7 +12,7 @@ namespace Beltetro.Pages {
             get { return _navigationContext; }
             set {
                 _navigationContext = value;
-                OnPropertyChanged ("navigationContext");
+                OnPropertyChanged (nameof (NavVM));
             }
         }
 

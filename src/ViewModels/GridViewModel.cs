@@ -103,14 +103,11 @@ namespace Beltetro.ViewModels
 					this.FullTextSearchText = null;
 
 				// Load Dataset Actions first
-				await DataTable.LoadDatasetActions().ContinueWith(a =>
-				{
-					// This runs only if loading actions did not fault. On a fault the continuation
-					// is cancelled and the await throws, so the model and rows are skipped and the
-					// catch shows the alert.
-					CreateToolbarItems();
-					DoAfterDatasetActionsReload();
-				}, TaskContinuationOptions.NotOnFaulted);
+				await DataTable.LoadDatasetActions();
+				// Reached on the UI thread only if loading actions did not fail. On a failure the
+				// await throws, so the model and rows are skipped and the catch shows its reason.
+				CreateToolbarItems();
+				DoAfterDatasetActionsReload();
 
 				// Set Rows Per Page Count
 				DataTable.Parameters.qRowsCount = RowsPerPage;

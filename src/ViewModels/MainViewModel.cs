@@ -72,7 +72,6 @@ namespace Beltetro.ViewModels
             var NVM = new NavigationViewModel();
 
             var tmpWorkspace = App.ViewModel.ActiveWorkspace;
-            WorkspaceID = tmpWorkspace.ID;
 
             if (WorkspaceID == null)
                 NVM.Workspace = tmpWorkspace?.CloneJson();
@@ -144,7 +143,8 @@ namespace Beltetro.ViewModels
                         }
                         catch (Exception exc)
                         {
-                            await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error on loading workspace dashboards", exc.Message, "OK");
+                            // Shown once the UI thread is free again: it is waiting here.
+                            Device.BeginInvokeOnMainThread(async () => await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Error on loading workspace dashboards", exc.Message, "OK"));
                         }
                     }).Wait();
                 }

@@ -190,7 +190,7 @@ namespace Beltetro.ViewModels
         {
             var result = new T();
             result.Workspace = Workspace.CloneJson();
-            result.DashboardID = SelectedDashboard.ID;
+            result.DashboardID = SelectedDashboard?.ID;
             result.DashboardItemID = SelectedDashboardItem?.ID;
             result.Dashboards = Dashboards.CloneJson();
             var r = ((NavigationViewModel)result);

@@ -17,7 +17,7 @@ namespace Beltetro.Views
         private NavigationViewModel _NavigationVM;
         #endregion
 
-        public static readonly BindableProperty NavigationVMProperty = BindableProperty.Create("NavigationVM", typeof(NavigationViewModel), typeof(ObririoNavigatorView), null, BindingMode.OneWay);
+        public static readonly BindableProperty NavigationVMProperty = BindableProperty.Create("NavigationVM", typeof(NavigationViewModel), typeof(ObririoNavigatorView), null, BindingMode.OneWay, propertyChanged: (b, o, n) => ((ObririoNavigatorView)b).NavigationVM = (NavigationViewModel)n);
 
         public NavigationViewModel NavigationVM
         {
@@ -72,7 +72,7 @@ namespace Beltetro.Views
 
         private void listView_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "SelectedItem" || e.PropertyName == "ItemSource")
+            if (e.PropertyName == "SelectedItem" || e.PropertyName == "ItemsSource")
             {
                 if (_NavigationVM == null)
                     return;

@@ -132,6 +132,11 @@ namespace Beltetro.Tests
             await s.Do("tap Home");
             screen = await s.Do("tap Products");
             Assert.Contains("cell 1,0 Office chair", screen);
+            // a data set never visited: its reason, not a cancellation
+            await s.Do("tap Home");
+            await s.Do("tap Orders");
+            Assert.Contains("ALERT Error on loading data: Not available offline: /api/workspaces/1/datasets/2/actions", await s.Do("tap Orders list"));
+            await s.Do("answer OK");
 
             await s.Do("tap Settings");
             screen = await s.Do("tap Debug settings");
@@ -143,6 +148,13 @@ namespace Beltetro.Tests
             Assert.Contains("editor: {\"Rows\":", screen);
             await s.Do("back");
             await s.Do("back");
+            // a workspace whose dashboards were never stored: its reason, and the app still answers
+            await s.Do("back");
+            await s.Do("tap Select workspace");
+            Assert.Contains("ALERT Error on loading workspace dashboards: Not available offline", await s.Do("tap Northwind Services"));
+            await s.Do("answer OK");
+            await s.Do("tap Sign in");
+            await s.Do("tap Debug settings");
             await s.Do("tap Delete offline data");
             screen = await s.Do("tap Offline responses");
             Assert.DoesNotContain(" row", screen);

@@ -8,7 +8,7 @@ namespace Beltetro.Domains.Context
         /// <summary>
         /// Every opened context ensures the Organization table exists before queries run.
         /// </summary>
-        public DbContext(string dbPath, bool storeDateTimeAsTicks = false) : base(dbPath)
+        public DbContext(string dbPath, bool storeDateTimeAsTicks = false) : base(dbPath, storeDateTimeAsTicks)
         {
             // Create tables
             CreateTable<Organization>();            
