@@ -36,7 +36,7 @@ namespace Beltetro.Pages
         /// </summary>
         private void ViewModel_OnNavigationContextChanged()
         {
-            var jj = MenuItemsListView.DataSource.Filter;
+            var previousFilter = MenuItemsListView.DataSource.Filter;
             if (App.ViewModel.CurrentSettings.NavigationMasterFilterEnabled)
             {
                 MenuItemsListView.DataSource.Filter = DataSourceFilterMenu;
@@ -48,7 +48,7 @@ namespace Beltetro.Pages
 
             // RefreshFilter runs only when the filter delegate changed or filtering is on, so
             // toggling it off still restores the full list once.
-            if (jj != MenuItemsListView.DataSource.Filter || App.ViewModel.CurrentSettings.NavigationMasterFilterEnabled)
+            if (previousFilter != MenuItemsListView.DataSource.Filter || App.ViewModel.CurrentSettings.NavigationMasterFilterEnabled)
             {
                 MenuItemsListView.DataSource.RefreshFilter();
             }

@@ -42,9 +42,9 @@ namespace Beltetro.ViewModels
                 // Compared before SetProperty overwrites the field, because afterwards old and new
                 // are equal. Only a different instance resets the navigation context and raises
                 // the change event.
-                bool organizationignoreignorechanged = _workspaces != value;
+                bool workspacesChanged = _workspaces != value;
                 SetProperty(ref _workspaces, value, "Workspaces");
-                if (organizationignoreignorechanged)
+                if (workspacesChanged)
                 {
                     OnActiveOrganizationChanged?.Invoke();
 

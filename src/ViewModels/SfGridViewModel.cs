@@ -44,7 +44,7 @@ namespace Beltetro.ViewModels
 
         private Columns CreateGridColumns(XDataTable DataTable)
         {
-            var grid = new Columns();
+            var columns = new Columns();
             foreach (var field in DataTable.FieldDefinitions)
             {
                 // Each column binds to the row's Values indexer by system name, e.g.
@@ -120,10 +120,10 @@ namespace Beltetro.ViewModels
 
                 col.TextAlignment = GetDataTypeTextAligment(field.DType);
 
-                grid.Add(col);
+                columns.Add(col);
 
             }
-            return grid;
+            return columns;
         }
 
         private Type GetSfGridColumnType(enDataType dataType)
@@ -197,9 +197,9 @@ namespace Beltetro.ViewModels
         {
             var openPage = new Command(this.NavigateToDataList);
 
-            var settingsTItem = new ToolbarItem { Command = openPage, Order = ToolbarItemOrder.Secondary, Text = "Show as List", Icon = "icon_list_white.png" };
+            var showAsListItem = new ToolbarItem { Command = openPage, Order = ToolbarItemOrder.Secondary, Text = "Show as List", Icon = "icon_list_white.png" };
 
-            return settingsTItem;
+            return showAsListItem;
         }
 
         protected override void DoCreateToolbarItems(ToolbarItemCollection toolItems)
