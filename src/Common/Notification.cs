@@ -19,7 +19,7 @@ namespace Beltetro.Common
 
             // The result is awaited but not used; the toast is not clickable, so no response is
             // acted on.
-            var result = await notificator.Notify(options);
+            await notificator.Notify(options);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace Beltetro.Pages
             // that cell's DataRecord.
             DataTemplate dataTemplate = new DataTemplate(() =>
             {
-                var ContentView = (UsingCompactFields) ? GetDataRecordGridCompactView(Fields, GetValueViewForField) : GetDataRecordBindableGridView(Fields) as View;
+                var ContentView = (UsingCompactFields) ? GetDataRecordGridCompactView(Fields, GetValueViewForField) : GetDataRecordBindableGridView(Fields);
 
                 var dataTemplateFrame = new Frame()
                 {

@@ -187,7 +187,7 @@ namespace Beltetro.Pages
                         // because the page only displays values.
                         SfCheckBox cb = new SfCheckBox { IsThreeState = true, IsEnabled = false, HeightRequest = 30, WidthRequest=30, HorizontalTextAlignment = TextAlignment.Start };
                         w = cb;
-                        w.SetBinding(ToggleButton.IsCheckedProperty, path, BindingMode.Default, null, null);
+                        w.SetBinding(ToggleButton.IsCheckedProperty, path);
                         
                     }
                     else
@@ -266,7 +266,7 @@ namespace Beltetro.Pages
                 {
                     if (act.Image != null)
                     {
-                        var but = new ImageButton { Source = (ImageSource)act.Image, Aspect = Aspect.AspectFit, HeightRequest = 38, WidthRequest = 38 };
+                        var but = new ImageButton { Source = act.Image, Aspect = Aspect.AspectFit, HeightRequest = 38, WidthRequest = 38 };
                         but.BorderWidth = 0;
                         but.CornerRadius = 6;
                         but.BackgroundColor = Color.LightSlateGray;

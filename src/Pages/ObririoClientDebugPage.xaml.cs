@@ -44,7 +44,6 @@ namespace Beltetro.Pages
 		private async void CrashTestButton_Clicked(object sender, EventArgs e)
 		{
 			XParams xParams = new XParams { ParName = "dt", ValName = "DT", Val = typeof(DateTime).ToString() };
-			Type t = Type.GetType(typeof(double).ToString());
 			string s = Newtonsoft.Json.JsonConvert.SerializeObject(xParams);
 			XParams xP = JsonConvert.DeserializeObject<XParams>(s);
 			// Val is typed object, so after the JSON round trip it holds whatever JSON value type

@@ -226,8 +226,7 @@ namespace Beltetro.Pages
                     {
                         // A Switch has no null state: a null or false value shows as off and is
                         // sent back as false.
-                        var ed = new Switch { IsToggled = (bool?)param.Val == true };
-                        editObject = ed;
+                        editObject = new Switch { IsToggled = (bool?)param.Val == true };
                     }
                     break;
 
@@ -249,26 +248,24 @@ namespace Beltetro.Pages
 
                 case enEditType.cInteger:
                     {
-                        var en = new Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown()
+                        editObject = new Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown()
                         {
                             AllowNull = true,
                             MaximumDecimalDigits = 0,
                             Value = param.Val
                         };
-                        editObject = en;
                     }
                     break;
 
                 case enEditType.cDecimal:
                     {
-                        var en = new Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown()
+                        editObject = new Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown()
                         {
                             AllowNull = true,
                             MaximumDecimalDigits = 4,
                             ParsingMode = Syncfusion.SfNumericUpDown.XForms.ParsingMode.Double,
                             Value = param.Val
                         };
-                        editObject = en;
                     }
                     break;
 
@@ -387,14 +384,14 @@ namespace Beltetro.Pages
                             // The task is not awaited: OK returns to the previous page at once
                             // while the action runs on a pool thread, and its result is reported
                             // only through the OS notification.
-                            var t = Task.Run (async () =>
+                            _ = Task.Run (async () =>
                             {
                                 try
                                 {                                    
                                     // Result is parsed as a Guid identifying the server run; a
                                     // non-Guid result throws here and is reported as a failed
                                     // action.
-                                    var obj = await App.ViewModel.ObririoClient.GetAnyDataAsObject(Guid.Parse(result.Result));
+                                    await App.ViewModel.ObririoClient.GetAnyDataAsObject(Guid.Parse(result.Result));
                                     await Notification.NotifyOS("Action " + EditVM.SelectedAction.Name + " finished.", "");
                                 }
                                 catch(Exception exc)
@@ -411,7 +408,7 @@ namespace Beltetro.Pages
                         { 
                             // Here the result is awaited before navigating, so a refresh message
                             // is sent only once the server has produced the data.
-                            var obj = await App.ViewModel.ObririoClient.GetAnyDataAsObject(Guid.Parse(result.Result));
+                            await App.ViewModel.ObririoClient.GetAnyDataAsObject(Guid.Parse(result.Result));
 
                             // Subscribers listening for "DataTable" with sender type string reload
                             // their list; the message name and sender type must match theirs

@@ -24,12 +24,12 @@ namespace Beltetro.Pages
         {
             base.OnAppearing();
             // With this class the event name is "Application.SettingsAppearancePage.Appearing".
-            App.TrackEvent("Application." + this.GetType().Name + ".Appearing", null, null);
+            App.TrackEvent("Application." + this.GetType().Name + ".Appearing");
         }
 
         protected override void OnDisappearing()
         {
-            App.TrackEvent("Application." + this.GetType().Name + ".Disappearing", null, null);
+            App.TrackEvent("Application." + this.GetType().Name + ".Disappearing");
             base.OnDisappearing();
         }
 

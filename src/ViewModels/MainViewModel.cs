@@ -110,7 +110,7 @@ namespace Beltetro.ViewModels
                 // This ID returns the first workspace instead of matching by ID.
                 if (AID == -784561946573L)
                     return Workspaces?.FirstOrDefault();
-                return Workspaces.FirstOrDefault(org => org.ID == (long) AID);
+                return Workspaces.FirstOrDefault(org => org.ID == AID);
             }
             catch
             {

@@ -193,9 +193,8 @@ namespace Beltetro.ViewModels
             result.DashboardID = SelectedDashboard?.ID;
             result.DashboardItemID = SelectedDashboardItem?.ID;
             result.Dashboards = Dashboards.CloneJson();
-            var r = ((NavigationViewModel)result);
-            DoCloneNavVM(r);
-            return r as T;
+            DoCloneNavVM(result);
+            return result;
         }
 
         public virtual void DoCloneNavVM(NavigationViewModel cloned)

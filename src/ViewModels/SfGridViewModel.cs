@@ -188,7 +188,7 @@ namespace Beltetro.ViewModels
             // The column name is recovered by stripping the "Values[" prefix and "]" from the
             // binding path built in CreateGridColumns, so both must keep the same format. A field
             // name that itself contains "]" would lose it here.
-            var columnName = columnDef.MappingName.Replace("Values[", "").Replace("]", "").ToString();
+            var columnName = columnDef.MappingName.Replace("Values[", "").Replace("]", "");
 
             await OpenColumnActionsPopup(rec, columnName);
         }
