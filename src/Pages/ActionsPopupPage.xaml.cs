@@ -28,13 +28,13 @@ namespace Beltetro.Pages
             // Background follows the current visual theme, black for Dark and white otherwise; UWP
             // always uses dim gray, overriding the theme.
             var _bgColor = App.ViewModel.CurrentSettings.ActualVisualTheme == VisualThemeEnum.Dark ? Color.Black : Color.White;
-            if (Device.RuntimePlatform == "UWP") _bgColor = Color.DimGray;
+            if (Device.RuntimePlatform == Device.UWP) _bgColor = Color.DimGray;
             this.rootStack.BackgroundColor = _bgColor;
             this.listView.BackgroundColor = _bgColor;
             this.rootFrame.BackgroundColor = _bgColor;
             this.insideStack.BackgroundColor = _bgColor;
             // Android gets a fixed 40-unit row height; other platforms keep the default.
-            if (Device.RuntimePlatform == "Android") listView.RowHeight = 40;
+            if (Device.RuntimePlatform == Device.Android) listView.RowHeight = 40;
         }
 
         async void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
